@@ -7,8 +7,6 @@ using System.Net.WebSockets;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using System.Threading.Tasks;
-using IXVEVO.Displays.CommandEngine.CommandEventArgs;
-using IXVEVO.Displays.CommandEngine.DTO.Enum;
 using IXVEVO.Displays.CommandEngine.PacketParser;
 using IXVEVO.Displays.Log;
 

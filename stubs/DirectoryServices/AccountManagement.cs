@@ -1,0 +1,61 @@
+// Stand-in for System.DirectoryServices.AccountManagement: no domain is reachable here (and the
+// package works only on Windows), so group memberships are read from DirectoryMemberships.txt
+// beside this assembly, one line per membership: user;group distinguished name;group name;description.
+// Only what the agent's ActiveDirectoryHandler calls is here.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+
+namespace System.DirectoryServices.AccountManagement
+{
+    public enum ContextType
+    {
+        Domain
+    }
+
+    public class PrincipalContext
+    {
+        public PrincipalContext(ContextType contextType)
+        {
+            ContextType = contextType;
+        }
+
+        public ContextType ContextType { get; }
+    }
+
+    public abstract class Principal
+    {
+        public string Name { get; set; }
+        public string Description { get; set; }
+        public string DistinguishedName { get; set; }
+    }
+
+    public class GroupPrincipal : Principal
+    {
+    }
+
+    public class UserPrincipal : Principal
+    {
+        private List<Principal> groups;
+
+        /// <summary>
+        /// Returns null for a user with no membership in the data file.
+        /// </summary>
+        public static UserPrincipal FindByIdentity(PrincipalContext context, string identityValue)
+        {
+            var groups = File.ReadAllLines(Path.Combine(AppContext.BaseDirectory, "DirectoryMemberships.txt"))
+                .Where(line => !line.StartsWith("#") && line.Contains(';'))
+                .Select(line => line.Split(';'))
+                .Where(fields => string.Equals(fields[0], identityValue, StringComparison.OrdinalIgnoreCase))
+                .Select(fields => (Principal)new GroupPrincipal { DistinguishedName = fields[1], Name = fields[2], Description = fields[3] })
+                .ToList();
+            return groups.Any() ? new UserPrincipal { Name = identityValue, groups = groups } : null;
+        }
+
+        public IEnumerable<Principal> GetGroups()
+        {
+            return groups;
+        }
+    }
+}
