@@ -1,0 +1,97 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Net.WebSockets;
+using System.Threading;
+using System.Threading.Tasks;
+using IXVEVO.Displays.CommandEngine.PacketParser;
+using IXVEVO.Displays.CommandEngine.ParserModel;
+using IXVEVO.Displays.Enum;
+using IXVEVO.Landarex.Server.Agent;
+using IXVEVO.Landarex.Server.Agent.Client;
+using Xunit;
+
+namespace Backend.Tests
+{
+    /// <summary>
+    /// The agent's link to the web server, through WebSocketClient, against a listener on loopback.
+    /// </summary>
+    public class SocketTests : AgentTestBase
+    {
+        [Fact]
+        public async Task ConnectSendsTheInitializePacket()
+        {
+            var (web, listener) = await LinkAsync();
+
+            var packet = await ReceiveAsync(web);
+
+            Assert.Equal(CommandType.Initialize, packet.Header.CommandType);
+            Assert.Equal(ServiceController.MachineHostName, packet.Engine.InitializePacket.HostName);
+            listener.Stop();
+        }
+
+        [Fact]
+        public async Task APacketSplitOverSeveralFramesIsReassembled()
+        {
+            var (web, listener) = await LinkAsync();
+            await ReceiveAsync(web);
+            var request = new PacketParserEngine
+            {
+                DataRequest = new DataRequest { RequestType = DataRequestType.DashBoardStatus, Criteria = new Dictionary<string, string> { { "Padding", new string('x', 1500) } } }
+            };
+            var payload = Payload(request);
+            var header = Header(CommandType.DataRequest);
+            header.DataLength = (uint)payload.Length;
+            var bytes = header.GetBytes().Concat(payload).ToArray();
+
+            foreach (var (start, end) in new[] { (0, 15), (15, 60), (60, bytes.Length) })
+            {
+                await web.SendAsync(bytes.AsMemory(start, end - start), WebSocketMessageType.Binary, end == bytes.Length, CancellationToken.None);
+            }
+
+            var reply = await ReceiveAsync(web);
+            Assert.Equal((CommandType.DataResult, (ushort)7), (reply.Header.CommandType, reply.Header.PacketId));
+            Assert.Equal(DataRequestType.DashBoardStatus, reply.Engine.DataResult.RequestType);
+            Assert.NotNull(reply.Engine.DataResult.DashBoardStatus);
+            listener.Stop();
+        }
+
+        /// <summary>
+        /// Connects a WebSocketClient, made the agent's web link, to a listener of the test's own.
+        /// </summary>
+        private async Task<(WebSocket, HttpListener)> LinkAsync()
+        {
+            var portFinder = new TcpListener(IPAddress.Loopback, 0);
+            portFinder.Start();
+            var port = ((IPEndPoint)portFinder.LocalEndpoint).Port;
+            portFinder.Stop();
+            var listener = new HttpListener();
+            listener.Prefixes.Add($"http://127.0.0.1:{port}/web/");
+            listener.Start();
+            var client = new WebSocketClient(Logger);
+            IoCContainer.ClientDataHandlerInstance = new ClientDataHandler(Logger, Hosts, client, Database);
+
+            var accepted = listener.GetContextAsync();
+            var connected = client.Connect($"ws://127.0.0.1:{port}/web/");
+            var socket = (await (await accepted).AcceptWebSocketAsync(null)).WebSocket;
+            Assert.True(await connected);
+            return (socket, listener);
+        }
+
+        private static async Task<SentPacket> ReceiveAsync(WebSocket socket)
+        {
+            var received = new List<byte>();
+            var buffer = new byte[4096];
+            using var timeout = new CancellationTokenSource(TimeSpan.FromSeconds(20));
+            while (received.Count < 10 || received.Count < 10 + BitConverter.ToUInt32(received.Skip(6).Take(4).ToArray()))
+            {
+                var result = await socket.ReceiveAsync(buffer, timeout.Token);
+                received.AddRange(buffer.Take(result.Count));
+            }
+
+            return SentPacket.Decode(null, received.ToArray());
+        }
+    }
+}
