@@ -78,7 +78,6 @@ namespace IXVEVO.Displays.DbLayer.ModelClasses
         {
             modelBuilder.Entity<Monitor>().HasIndex(monitor => monitor.SerialNumber).IsUnique();
             modelBuilder.Entity<HostPc>().HasIndex(hostPc => hostPc.MachineName).IsUnique();
-            modelBuilder.Entity<HostPc>().HasMany(hostPc => hostPc.Monitors).WithOne(monitor => monitor.HostPc);
             modelBuilder.Entity<FeatureValue>().HasOne(featureValue => featureValue.Feature).WithMany().IsRequired();
             modelBuilder.Entity<User>().HasIndex(user => user.UserName).IsUnique();
             modelBuilder.Entity<User>().HasMany(user => user.AdGroups).WithMany();
