@@ -44,12 +44,12 @@ namespace IXVEVO.Displays.DbLayer.Service
 
         public List<FeatureValue> GetFeatureValues(FeatureValueType type, long typeId)
         {
-            return context.FeatureValues.Include(x => x.Feature).Where(x => x.Type == type && x.TypeId == typeId).OrderBy(x => x.FeatureValueId).ToList();
+            return OwnedBy(type, typeId).ToList();
         }
 
         public List<FeatureValue> GetFeatureValues(FeatureValueType type, long typeId, int featureEnum)
         {
-            return GetFeatureValues(type, typeId).Where(x => x.Feature.FeatureEnum == featureEnum).ToList();
+            return OwnedBy(type, typeId).Where(x => x.Feature.FeatureEnum == featureEnum).ToList();
         }
 
         public bool UpdateFeatureValue(FeatureValueType type, long typeId, long featureId, int value)
@@ -95,6 +95,11 @@ namespace IXVEVO.Displays.DbLayer.Service
         {
             context.FeatureValues.RemoveRange(context.FeatureValues.Where(x => x.Type == type && x.TypeId == typeId));
             return context.TrySaveChanges();
+        }
+
+        private IQueryable<FeatureValue> OwnedBy(FeatureValueType type, long typeId)
+        {
+            return context.FeatureValues.Include(x => x.Feature).Where(x => x.Type == type && x.TypeId == typeId).OrderBy(x => x.FeatureValueId);
         }
 
         private FeatureValue Find(FeatureValueType type, long typeId, long featureId)

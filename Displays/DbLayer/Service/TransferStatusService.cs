@@ -1,5 +1,7 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Linq.Expressions;
 using IXVEVO.Displays.DbLayer.ModelClasses;
 using IXVEVO.Displays.Enum;
 
@@ -21,8 +23,9 @@ namespace IXVEVO.Displays.DbLayer.Service
         {
             foreach (var transferStatus in transferStatuses)
             {
-                var storedStatus = context.TransferStatuses.Local.FirstOrDefault(x => x.MonitorSerialNumber == transferStatus.MonitorSerialNumber && x.TransferType == transferStatus.TransferType)
-                    ?? context.TransferStatuses.FirstOrDefault(x => x.MonitorSerialNumber == transferStatus.MonitorSerialNumber && x.TransferType == transferStatus.TransferType);
+                // A status added earlier in this batch is not in the database yet, so the tracked ones are looked at first.
+                Expression<Func<TransferStatus, bool>> sameKey = x => x.MonitorSerialNumber == transferStatus.MonitorSerialNumber && x.TransferType == transferStatus.TransferType;
+                var storedStatus = context.TransferStatuses.Local.AsQueryable().FirstOrDefault(sameKey) ?? context.TransferStatuses.FirstOrDefault(sameKey);
                 if (storedStatus == null)
                 {
                     storedStatus = new TransferStatus { MonitorSerialNumber = transferStatus.MonitorSerialNumber, TransferType = transferStatus.TransferType };
