@@ -2,8 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
+using System.Net.Security;
 using System.Net.Sockets;
 using System.Net.WebSockets;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using System.Threading.Tasks;
 using IXVEVO.Displays.CommandEngine.PacketParser;
@@ -56,6 +59,19 @@ namespace Backend.Tests
             Assert.Equal(DataRequestType.DashBoardStatus, reply.Engine.DataResult.RequestType);
             Assert.NotNull(reply.Engine.DataResult.DashBoardStatus);
             listener.Stop();
+        }
+
+        [Fact]
+        public void TheServerCertificateCheckAcceptsACertificateWithoutErrorsEvenWhenTheStoreCannotBeWritten()
+        {
+            // The test runs without write rights to the machine's TrustedPeople store.
+            _ = new WebSocketClient(Logger);
+            using var key = RSA.Create(2048);
+            using var certificate = new CertificateRequest("CN=web", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1)
+                .CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddDays(1));
+
+            Assert.True(ServicePointManager.ServerCertificateValidationCallback(this, certificate, null, SslPolicyErrors.None));
+            Assert.False(ServicePointManager.ServerCertificateValidationCallback(this, certificate, null, SslPolicyErrors.RemoteCertificateChainErrors));
         }
 
         /// <summary>

@@ -333,6 +333,8 @@ namespace Backend.Tests
             file.Hosts.Add(new FileHost { HostName = "host-a", MonitorSerialNumbers = new List<string> { Unique("SN"), Unique("SN") } });
             file.Hosts.Add(new FileHost { HostName = "host-b", MonitorSerialNumbers = new List<string> { Unique("SN") } });
 
+            // A file with no host list goes nowhere, and its failed status write stops neither the agent nor the next file.
+            FromWeb(CommandType.FileTransfer, new FileParser { FileContent = FileContent.VcpCodeAndValues, Hosts = null });
             FromWeb(CommandType.FileTransfer, file);
 
             Assert.Equal(new[] { "host-a", "host-b" }, Hosts.Sent.Select(x => x.Host));

@@ -1632,7 +1632,14 @@ namespace IXVEVO.Landarex.Server.Agent.Client
             var packets = (FileParser)Utilities.DeserializeFromStream(message);
             var transferStatus = new Thread(() =>
             {
-                ProcessFileParserTransferStatus(packets);
+                try
+                {
+                    ProcessFileParserTransferStatus(packets);
+                }
+                catch (Exception e)
+                {
+                    this.logger.LogException(e);
+                }
             });
             transferStatus.Start();
             

@@ -309,9 +309,10 @@ namespace IXVEVO.Landarex.Server.Agent.Client
             {
                 // Only certificates that pass the normal chain and name checks are accepted. Each
                 // accepted certificate is also written to the machine's TrustedPeople store, which
-                // needs write access to LocalMachine.
+                // needs write access to LocalMachine; failing to write it does not reject it.
                 if (sslPolicyErrors == SslPolicyErrors.None)
                 {
+                    r = true;
                     var remoteCertificate = new X509Certificate2(certificate);
                     var trustedCertificateStore = new X509Store(StoreName.TrustedPeople, StoreLocation.LocalMachine);
                     trustedCertificateStore.Open(OpenFlags.ReadWrite);
@@ -319,7 +320,6 @@ namespace IXVEVO.Landarex.Server.Agent.Client
                     trustedCertificateStore.Close();
                     logger.WriteLog(System.Diagnostics.Tracing.EventLevel.Informational,
                         "WebsocketClient::ValidateRemoteCertificate - Server certificate validation success: ");
-                    r = true;
                 }
                 else
                 {
@@ -331,7 +331,7 @@ namespace IXVEVO.Landarex.Server.Agent.Client
             {
                 logger.LogException(e);
                 logger.WriteLog(System.Diagnostics.Tracing.EventLevel.Informational,
-                    "WebsocketClient::ValidateRemoteCertificate - Server certificate validation failed: ");
+                    "WebsocketClient::ValidateRemoteCertificate - Server certificate could not be stored: ");
             }
 
             logger.WriteLog(System.Diagnostics.Tracing.EventLevel.Verbose,
