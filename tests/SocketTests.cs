@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Text;
 using System.Net;
 using System.Net.Security;
 using System.Net.Sockets;
@@ -13,13 +15,15 @@ using IXVEVO.Displays.CommandEngine.PacketParser;
 using IXVEVO.Displays.CommandEngine.ParserModel;
 using IXVEVO.Displays.Enum;
 using IXVEVO.Landarex.Server.Agent;
+using IXVEVO.Landarex.Server.Agent.ActiveDirectory;
 using IXVEVO.Landarex.Server.Agent.Client;
+using IXVEVO.Landarex.Server.Agent.Server;
 using Xunit;
 
 namespace Backend.Tests
 {
     /// <summary>
-    /// The agent's link to the web server, through WebSocketClient, against a listener on loopback.
+    /// The agent's links on loopback: to the web server through WebSocketClient, and from hosts through WebSocketServer.
     /// </summary>
     public class SocketTests : AgentTestBase
     {
@@ -74,15 +78,53 @@ namespace Backend.Tests
             Assert.False(ServicePointManager.ServerCertificateValidationCallback(this, certificate, null, SslPolicyErrors.RemoteCertificateChainErrors));
         }
 
-        /// <summary>
-        /// Connects a WebSocketClient, made the agent's web link, to a listener of the test's own.
-        /// </summary>
-        private async Task<(WebSocket, HttpListener)> LinkAsync()
+        [Fact]
+        public async Task TheHostListenerAnswersAFailedHandshakeWith400AndGoesOnRegisteringHosts()
+        {
+            // The listener is started on the configured address, as the agent starts it: its http
+            // and https prefixes then take ports 80 and 443.
+            ServiceController.ApplicationStarted = true;
+            var server = new WebSocketServer(Logger);
+            IoCContainer.ServerDataHandlerInstance = new ServerDataHandler(Logger, server, Database, new ActiveDirectoryHandler(Logger));
+            Assert.True(await server.StartServer("http://localhost/HPLandarexHostListener/"));
+
+            using (var tcp = new TcpClient())
+            {
+                await tcp.ConnectAsync("localhost", 80);
+                var stream = tcp.GetStream();
+                await stream.WriteAsync(Encoding.ASCII.GetBytes("GET /HPLandarexHostListener/ HTTP/1.1\r\nHost: localhost\r\nUpgrade: websocket\r\nConnection: Upgrade\r\nSec-WebSocket-Version: 8\r\n\r\n"));
+                Assert.StartsWith("HTTP/1.1 400", await new StreamReader(stream).ReadLineAsync());
+            }
+
+            using var host = new ClientWebSocket();
+            await host.ConnectAsync(new Uri("ws://localhost/HPLandarexHostListener/"), CancellationToken.None);
+            var payload = Payload(new PacketParserEngine { InitializePacket = new InitializePacket { HostName = "host-listened" } });
+            var header = Header(CommandType.Initialize);
+            header.DataLength = (uint)payload.Length;
+            await host.SendAsync(header.GetBytes().Concat(payload).ToArray(), WebSocketMessageType.Binary, true, CancellationToken.None);
+            for (var i = 0; i < 50 && server.GetClientSocket("host-listened") == null; i++)
+            {
+                await Task.Delay(100);
+            }
+
+            Assert.NotNull(server.GetClientSocket("host-listened"));
+        }
+
+        private static int FreePort()
         {
             var portFinder = new TcpListener(IPAddress.Loopback, 0);
             portFinder.Start();
             var port = ((IPEndPoint)portFinder.LocalEndpoint).Port;
             portFinder.Stop();
+            return port;
+        }
+
+        /// <summary>
+        /// Connects a WebSocketClient, made the agent's web link, to a listener of the test's own.
+        /// </summary>
+        private async Task<(WebSocket, HttpListener)> LinkAsync()
+        {
+            var port = FreePort();
             var listener = new HttpListener();
             listener.Prefixes.Add($"http://127.0.0.1:{port}/web/");
             listener.Start();

@@ -215,7 +215,7 @@ namespace IXVEVO.Landarex.Server.Agent.Server
             }
             catch (WebSocketException wse)
             {
-                httpListenerContext.Response.StatusCode = wse.ErrorCode;
+                httpListenerContext.Response.StatusCode = (int)HttpStatusCode.BadRequest;
                 httpListenerContext.Response.Close();
                 this.logger.LogException(wse);
                 this.logger.WriteLog(
