@@ -32,14 +32,16 @@ namespace IXVEVO.Landarex.Server.Agent.ActiveDirectory
             {
                 // The context is created without a server or credentials, so the current domain
                 // and the service's own account are used.
-                PrincipalContext principalContext = new PrincipalContext(ContextType.Domain);
-                UserPrincipal userPrincipal = UserPrincipal.FindByIdentity(principalContext, userName);
+                using PrincipalContext principalContext = new PrincipalContext(ContextType.Domain);
+                using UserPrincipal userPrincipal = UserPrincipal.FindByIdentity(principalContext, userName);
                 if (userPrincipal != null)
                 {
                     // GetGroups returns only direct memberships, not groups inherited through
                     // nesting.
-                    foreach (var group in userPrincipal.GetGroups())
+                    using var groups = userPrincipal.GetGroups();
+                    foreach (var group in groups)
                     {
+                        using var groupToRelease = group;
                         // Only GroupPrincipal results are mapped; any other principal type is
                         // skipped.
                         if (group is GroupPrincipal principal)

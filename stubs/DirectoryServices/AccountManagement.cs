@@ -14,7 +14,7 @@ namespace System.DirectoryServices.AccountManagement
         Domain
     }
 
-    public class PrincipalContext
+    public class PrincipalContext : IDisposable
     {
         public PrincipalContext(ContextType contextType)
         {
@@ -22,13 +22,38 @@ namespace System.DirectoryServices.AccountManagement
         }
 
         public ContextType ContextType { get; }
+
+        /// <summary>
+        /// Holds no connection here, so there is nothing to release.
+        /// </summary>
+        public void Dispose()
+        {
+        }
     }
 
-    public abstract class Principal
+    public abstract class Principal : IDisposable
     {
         public string Name { get; set; }
         public string Description { get; set; }
         public string DistinguishedName { get; set; }
+
+        public void Dispose()
+        {
+        }
+    }
+
+    /// <summary>
+    /// The principals a search found; it holds no searcher here.
+    /// </summary>
+    public class PrincipalSearchResult<T> : List<T>, IDisposable
+    {
+        public PrincipalSearchResult(IEnumerable<T> principals) : base(principals)
+        {
+        }
+
+        public void Dispose()
+        {
+        }
     }
 
     public class GroupPrincipal : Principal
@@ -53,9 +78,9 @@ namespace System.DirectoryServices.AccountManagement
             return groups.Any() ? new UserPrincipal { Name = identityValue, groups = groups } : null;
         }
 
-        public IEnumerable<Principal> GetGroups()
+        public PrincipalSearchResult<Principal> GetGroups()
         {
-            return groups;
+            return new PrincipalSearchResult<Principal>(groups);
         }
     }
 }
