@@ -205,6 +205,8 @@ namespace Backend.Tests
             Assert.Equal(new[] { monitors[1].SerialNumber }, Hosts.Sent[1].Engine.CommandPacket.MonitorSerialNumbers);
             using var context = new DbLayerContext();
             Assert.Equal(3, context.MonitorProfiles.Count(x => x.Profile.ProfileId == profile.ProfileId));
+            // A link that fails with an error, here for want of a serial number list, fails the save.
+            Assert.False(Database.SaveMonitorProfile(null, profile.ProfileId));
         }
 
         [Fact]

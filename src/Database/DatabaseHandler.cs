@@ -241,9 +241,11 @@ namespace IXVEVO.Landarex.Server.Agent.Database
                 {
                     dbLayerContext = new DbLayerContext();
                     var featureValueService = new FeatureValueService(dbLayerContext);
+                    // Every value is saved, and the result is true only when each of them saved.
+                    isSaveSucceeded = featureValueDtos.Any();
                     foreach (FeatureValueDto featureValueDto in featureValueDtos)
                     {
-                        isSaveSucceeded = featureValueService.Save(featureValueDto);
+                        isSaveSucceeded &= featureValueService.Save(featureValueDto);
                     }
                 }
 
@@ -755,6 +757,12 @@ namespace IXVEVO.Landarex.Server.Agent.Database
                     foreach (var profileDto in profileDtos)
                     {
                         isSaveSucceeded = profileService.Save(profileDto, out savedProfile);
+                        // A failed profile stops the profile loop.
+                        if (isSaveSucceeded == false)
+                        {
+                            break;
+                        }
+
                         // Feature values are written only for a profile that saved successfully
                         // and only when a feature value list was given.
                         if (isSaveSucceeded == true && featureValues != null)
@@ -914,6 +922,7 @@ namespace IXVEVO.Landarex.Server.Agent.Database
             }
             catch (Exception ex)
             {
+                isSaveSucceeded = false;
                 this.logger.LogException(ex);
             }
             finally
@@ -1121,8 +1130,9 @@ namespace IXVEVO.Landarex.Server.Agent.Database
 
                     foreach (var tagDto in tagDtos)
                     {
-                        // Each tag is saved through the same tag service and context.
-                        isSaveSucceeded = tagService.Save(tagDto, out savedTag);
+                        // Each tag is saved through the same tag service and context, and one failed
+                        // tag makes the result false.
+                        isSaveSucceeded &= tagService.Save(tagDto, out savedTag);
                     }
                 }
 
