@@ -2,13 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Text;
 using System.Net;
 using System.Net.Security;
 using System.Net.Sockets;
 using System.Net.WebSockets;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
+using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using IXVEVO.Displays.CommandEngine.PacketParser;
@@ -48,10 +48,7 @@ namespace Backend.Tests
             {
                 DataRequest = new DataRequest { RequestType = DataRequestType.DashBoardStatus, Criteria = new Dictionary<string, string> { { "Padding", new string('x', 1500) } } }
             };
-            var payload = Payload(request);
-            var header = Header(CommandType.DataRequest);
-            header.DataLength = (uint)payload.Length;
-            var bytes = header.GetBytes().Concat(payload).ToArray();
+            var bytes = Packet(CommandType.DataRequest, request);
 
             foreach (var (start, end) in new[] { (0, 15), (15, 60), (60, bytes.Length) })
             {
@@ -98,16 +95,25 @@ namespace Backend.Tests
 
             using var host = new ClientWebSocket();
             await host.ConnectAsync(new Uri("ws://localhost/HPLandarexHostListener/"), CancellationToken.None);
-            var payload = Payload(new PacketParserEngine { InitializePacket = new InitializePacket { HostName = "host-listened" } });
-            var header = Header(CommandType.Initialize);
-            header.DataLength = (uint)payload.Length;
-            await host.SendAsync(header.GetBytes().Concat(payload).ToArray(), WebSocketMessageType.Binary, true, CancellationToken.None);
+            var initialize = Packet(CommandType.Initialize, new PacketParserEngine { InitializePacket = new InitializePacket { HostName = "host-listened" } });
+            await host.SendAsync(initialize, WebSocketMessageType.Binary, true, CancellationToken.None);
             for (var i = 0; i < 50 && server.GetClientSocket("host-listened") == null; i++)
             {
                 await Task.Delay(100);
             }
 
             Assert.NotNull(server.GetClientSocket("host-listened"));
+        }
+
+        /// <summary>
+        /// One packet as it goes over a socket: the header, then the payload.
+        /// </summary>
+        private static byte[] Packet(CommandType commandType, object payload)
+        {
+            var data = Payload(payload);
+            var header = Header(commandType);
+            header.DataLength = (uint)data.Length;
+            return header.GetBytes().Concat(data).ToArray();
         }
 
         private static int FreePort()
