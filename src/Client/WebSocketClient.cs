@@ -273,11 +273,11 @@ namespace IXVEVO.Landarex.Server.Agent.Client
         {
             logger.WriteLog(System.Diagnostics.Tracing.EventLevel.Verbose,
                 "WebsocketClient::SendInitMessage - Start");
-            bool r = false;
+            bool isSent = false;
             try
             {
                 IoCContainer.ClientDataHandlerInstance.SendInitializeMessage();
-                r = true;
+                isSent = true;
             }
             catch (Exception e)
             {
@@ -286,7 +286,7 @@ namespace IXVEVO.Landarex.Server.Agent.Client
 
             logger.WriteLog(System.Diagnostics.Tracing.EventLevel.Verbose,
                 "WebsocketClient::SendInitMessage - End");
-            return r;
+            return isSent;
         }
 
         /// <summary>
@@ -304,7 +304,7 @@ namespace IXVEVO.Landarex.Server.Agent.Client
         {
             logger.WriteLog(System.Diagnostics.Tracing.EventLevel.Verbose,
                 "WebsocketClient::ValidateRemoteCertificate - Start");
-            bool r = false;
+            bool isValid = false;
             try
             {
                 // Only certificates that pass the normal chain and name checks are accepted. Each
@@ -312,7 +312,7 @@ namespace IXVEVO.Landarex.Server.Agent.Client
                 // needs write access to LocalMachine; failing to write it does not reject it.
                 if (sslPolicyErrors == SslPolicyErrors.None)
                 {
-                    r = true;
+                    isValid = true;
                     var remoteCertificate = new X509Certificate2(certificate);
                     var trustedCertificateStore = new X509Store(StoreName.TrustedPeople, StoreLocation.LocalMachine);
                     trustedCertificateStore.Open(OpenFlags.ReadWrite);
@@ -336,7 +336,7 @@ namespace IXVEVO.Landarex.Server.Agent.Client
 
             logger.WriteLog(System.Diagnostics.Tracing.EventLevel.Verbose,
                 "WebsocketClient::ValidateRemoteCertificate - End");
-            return r;
+            return isValid;
         }
     }
 }

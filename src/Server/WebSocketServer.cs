@@ -41,17 +41,15 @@ namespace IXVEVO.Landarex.Server.Agent.Server
                 var httpListener = new HttpListener { UnsafeConnectionNtlmAuthentication = false };
                 httpListener.Prefixes.Add(address);
 
-                if (address.StartsWith("https"))
+                if (address.StartsWith(Constants.Https))
                 {
-                    Regex regex = new Regex(Regex.Escape("https"));
-                    var tmp = regex.Replace(address, "http", 1);
-                    httpListener.Prefixes.Add(tmp);
+                    Regex regex = new Regex(Regex.Escape(Constants.Https));
+                    httpListener.Prefixes.Add(regex.Replace(address, Constants.Http, 1));
                 }
-                else if (address.StartsWith("http"))
+                else if (address.StartsWith(Constants.Http))
                 {
-                    Regex regex = new Regex(Regex.Escape("http"));
-                    var tmp = regex.Replace(address, "https", 1);
-                    httpListener.Prefixes.Add(tmp);
+                    Regex regex = new Regex(Regex.Escape(Constants.Http));
+                    httpListener.Prefixes.Add(regex.Replace(address, Constants.Https, 1));
                 }
 
                 await Task.Run(() => httpListener.Start());
@@ -165,7 +163,7 @@ namespace IXVEVO.Landarex.Server.Agent.Server
                 catch (Exception er)
                 {
                     this.logger.LogException(er);
-                    Thread.Sleep(100000);
+                    Thread.Sleep(Constants.ConnectionPollExceptionTimeDelay);
                 }
             }
         }
@@ -188,7 +186,7 @@ namespace IXVEVO.Landarex.Server.Agent.Server
                         continue;
                     }
 
-                    context.Response.StatusCode = 400;
+                    context.Response.StatusCode = Constants.ErrorCode400;
                     context.Response.Close();
                     this.logger.WriteLog(
                         System.Diagnostics.Tracing.EventLevel.Critical,
@@ -215,7 +213,7 @@ namespace IXVEVO.Landarex.Server.Agent.Server
             }
             catch (WebSocketException wse)
             {
-                httpListenerContext.Response.StatusCode = (int)HttpStatusCode.BadRequest;
+                httpListenerContext.Response.StatusCode = Constants.ErrorCode400;
                 httpListenerContext.Response.Close();
                 this.logger.LogException(wse);
                 this.logger.WriteLog(
@@ -275,9 +273,9 @@ namespace IXVEVO.Landarex.Server.Agent.Server
                                     System.Diagnostics.Tracing.EventLevel.Verbose,
                                     "WebSocketServer::ReceiveData - Initial data received with Total Data length : " +
                                     $"{header.DataLength}, Remain Data length: {dataLength}");
-                                var aux = new byte[result.Count - 10];
-                                Array.Copy(buffer, 10, aux, 0, aux.Length);
-                                receivedBuffer.AddRange(aux);
+                                var byteArray = new byte[result.Count - 10];
+                                Array.Copy(buffer, 10, byteArray, 0, byteArray.Length);
+                                receivedBuffer.AddRange(byteArray);
                             }
                             else if (dataLength > 0)
                             {
