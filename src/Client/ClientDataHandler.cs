@@ -591,13 +591,13 @@ namespace IXVEVO.Landarex.Server.Agent.Client
                 CommandType = CommandType.DataResult
             };
             var startRecord = 0;
-            var endRecord = 100;
+            var endRecord = Constants.PartialMonitorFetchCount;
             var key = Convert.ToString(Convert.ToInt32(MonitorSearchKey.MonitorYear));
             var partialMonitorCriteria = new Dictionary<string, string>();
 
             do
             {
-                var value = $"{startRecord}{'#'}{endRecord}";
+                var value = $"{startRecord}#{endRecord}";
                 partialMonitorCriteria.Add(key, value);
 
                 packetDataParserEngine.DataResult.Monitors = this.databaseHandler.GetAllMonitors(partialMonitorCriteria);
@@ -615,7 +615,7 @@ namespace IXVEVO.Landarex.Server.Agent.Client
                 }
 
                 startRecord = endRecord + 1;
-                endRecord += 100;
+                endRecord += Constants.PartialMonitorFetchCount;
                 messages.Clear();
                 partialMonitorCriteria.Clear();
 
@@ -837,8 +837,7 @@ namespace IXVEVO.Landarex.Server.Agent.Client
 
             if (packetParserEngine?.DataResult?.Monitors != null)
             {
-                var hosts = packetParserEngine.DataResult.Monitors.GroupBy(host => host.HostPc.MachineName)
-                    .Select(newGroup => newGroup).ToList();
+                var hosts = packetParserEngine.DataResult.Monitors.GroupBy(monitor => monitor.HostPc.MachineName).ToList();
 
                 if (hosts.Any() && packetParserEngine.DataResult.ProfileDtOs != null)
                 {
@@ -1242,8 +1241,7 @@ namespace IXVEVO.Landarex.Server.Agent.Client
             SendAckToWebServer(header, AckType.Scheduler, ackStatus);
             if (ackStatus == AckStatus.Success)
             {
-                var hosts = savedSchedulers.Where(host => host.Monitor?.HostPc != null).GroupBy(host => host.Monitor.HostPc.MachineName)
-                    .Select(newGroup => newGroup).ToList();
+                var hosts = savedSchedulers.Where(scheduler => scheduler.Monitor?.HostPc != null).GroupBy(scheduler => scheduler.Monitor.HostPc.MachineName).ToList();
                 if (hosts.Any())
                 {
                     foreach (var host in hosts)
@@ -1307,8 +1305,7 @@ namespace IXVEVO.Landarex.Server.Agent.Client
 
                 if (deleteStatus == AckStatus.Success)
                 {
-                    var hosts = deleteSchedulers.Where(host => host.Monitor?.HostPc != null).GroupBy(host => host.Monitor.HostPc.MachineName)
-                        .Select(newGroup => newGroup).ToList();
+                    var hosts = deleteSchedulers.Where(scheduler => scheduler.Monitor?.HostPc != null).GroupBy(scheduler => scheduler.Monitor.HostPc.MachineName).ToList();
                     if (hosts.Any())
                     {
                         foreach (var host in hosts)
@@ -1629,27 +1626,27 @@ namespace IXVEVO.Landarex.Server.Agent.Client
         private void ProcessFileTransfer(HeaderPacket header, byte[] message)
         {
             this.logger.WriteLog(EventLevel.Verbose, $"ClientDataHandler::ProcessFileTransfer - Start");
-            var packets = (FileParser)Utilities.DeserializeFromStream(message);
-            var transferStatus = new Thread(() =>
+            var fileParser = (FileParser)Utilities.DeserializeFromStream(message);
+            var transferStatusThread = new Thread(() =>
             {
                 try
                 {
-                    ProcessFileParserTransferStatus(packets);
+                    ProcessFileParserTransferStatus(fileParser);
                 }
                 catch (Exception e)
                 {
                     this.logger.LogException(e);
                 }
             });
-            transferStatus.Start();
+            transferStatusThread.Start();
             
-            if(packets?.Hosts!=null)
+            if(fileParser?.Hosts!=null)
             {
-                foreach (var packet in packets.Hosts)
+                foreach (var host in fileParser.Hosts)
                 {
-                    this.logger.WriteLog(EventLevel.Informational, $"ClientDataHandler::ProcessFileTransfer - File transfer Received for the Host: " + packet.HostName);
-                    var filePacket = new FileParser(packets);
-                    filePacket.Hosts.Add(packet);
+                    this.logger.WriteLog(EventLevel.Informational, $"ClientDataHandler::ProcessFileTransfer - File transfer Received for the Host: " + host.HostName);
+                    var filePacket = new FileParser(fileParser);
+                    filePacket.Hosts.Add(host);
                     var dataPacket = new List<byte>();
                     var data = Utilities.SerializeToStream(filePacket)?.ToArray();
                     if (data != null)
@@ -1660,7 +1657,7 @@ namespace IXVEVO.Landarex.Server.Agent.Client
                         };
                         dataPacket.AddRange(headerPacket.GetBytes());
                         dataPacket.AddRange(data);
-                        this.server.Send(this.server.GetClientSocket(packet.HostName), dataPacket.ToArray());
+                        this.server.Send(this.server.GetClientSocket(host.HostName), dataPacket.ToArray());
                     }
                     else
                     {
