@@ -313,7 +313,7 @@ namespace IXVEVO.Landarex.Server.Agent.Database
         public UserDto GetWebUserByUserName(string userName)
         {
             // The result starts null.
-            UserDto memberDto = null;
+            UserDto userDto = null;
             // The context is null until created, so the dispose in finally is guarded.
             DbLayerContext dbLayerContext = null;
             try
@@ -323,7 +323,7 @@ namespace IXVEVO.Landarex.Server.Agent.Database
                 dbLayerContext = new DbLayerContext();
                 var userService = new UserService(dbLayerContext);
                 // A missing user gives null rather than an exception.
-                memberDto = userService.GetWebUserByUserName(userName)?.GetDtoInstance();
+                userDto = userService.GetWebUserByUserName(userName)?.GetDtoInstance();
 
                 logger.WriteLog(EventLevel.Verbose, "DatabaseHandler::GetWebUserByUserName - End");
             }
@@ -337,7 +337,7 @@ namespace IXVEVO.Landarex.Server.Agent.Database
             }
 
             // The result is null for a missing user or on error.
-            return memberDto;
+            return userDto;
         }
 
         /// <summary>
@@ -1041,7 +1041,7 @@ namespace IXVEVO.Landarex.Server.Agent.Database
                 var tagService = new TagService(dbLayerContext);
                 // Tags are selected by monitor serial numbers. An exception returns the tags
                 // collected so far.
-                foreach (var tag in tagService.GetTagMyMonitorSerialNumbers(monitorSerialNumbers))
+                foreach (var tag in tagService.GetTagByMonitorSerialNumbers(monitorSerialNumbers))
                 {
                     tagDtos.Add(tag.GetDtoInstance());
                 }
@@ -1587,7 +1587,7 @@ namespace IXVEVO.Landarex.Server.Agent.Database
         public bool ProcessDeleteWebUserRequest(List<UserDto> userDtos)
         {
             // A null list reports success because the result starts true.
-            bool isSaveSucceeded = true;
+            bool isDeleteSucceeded = true;
 
             DbLayerContext dbLayerContext = null;
             try
@@ -1604,10 +1604,10 @@ namespace IXVEVO.Landarex.Server.Agent.Database
                     {                        
                         // Users are deleted by user name only, and other fields of each item are
                         // ignored.
-                        var isDeleteSucceeded = userService.DeleteWebUserByUsername(userDto.UserName);
-                        if (isDeleteSucceeded == false)
+                        var isDeleted = userService.DeleteWebUserByUsername(userDto.UserName);
+                        if (isDeleted == false)
                         {
-                            isSaveSucceeded = false;
+                            isDeleteSucceeded = false;
                         }
                     }
                 }
@@ -1616,7 +1616,7 @@ namespace IXVEVO.Landarex.Server.Agent.Database
             }
             catch (Exception ex)
             {
-                isSaveSucceeded = false;
+                isDeleteSucceeded = false;
                 this.logger.LogException(ex);
             }
             finally
@@ -1625,7 +1625,7 @@ namespace IXVEVO.Landarex.Server.Agent.Database
             }
 
             // An exception forces false, and earlier deletes stay in effect.
-            return isSaveSucceeded;
+            return isDeleteSucceeded;
         }
 
         /// <summary>

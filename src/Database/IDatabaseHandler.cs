@@ -61,18 +61,18 @@ namespace IXVEVO.Landarex.Server.Agent.Database
         /// <summary>
         /// The out list holds the schedules that were actually deleted.
         /// </summary>
-        bool ProcessDeleteSchedulerRequest(List<SchedulerDto> schedulerDtOs, out List<SchedulerDto> deletedSchedulers);
-        bool SaveOrUpdateWebUser(List<UserDto> userDtOs);
-        bool ProcessDeleteWebUserRequest(List<UserDto> userDtOs);
+        bool ProcessDeleteSchedulerRequest(List<SchedulerDto> schedulerDtos, out List<SchedulerDto> deletedSchedulers);
+        bool SaveOrUpdateWebUser(List<UserDto> userDtos);
+        bool ProcessDeleteWebUserRequest(List<UserDto> userDtos);
         List<UserDto> GetWebUserByUsername(string userName);
         List<UserDto> GetAllWebUser();
-        bool ProcessDeleteMonitorRequest(List<MonitorDto> monitorDtOs);
-        bool SaveOrUpdateOnBoardMonitor(List<OnBoardMonitorDto> onBoardMonitorDtOs);
-        bool ProcessDeleteOnBoardMonitorRequest(List<OnBoardMonitorDto> onBoardMonitorDtOs);
+        bool ProcessDeleteMonitorRequest(List<MonitorDto> monitorDtos);
+        bool SaveOrUpdateOnBoardMonitor(List<OnBoardMonitorDto> onBoardMonitorDtos);
+        bool ProcessDeleteOnBoardMonitorRequest(List<OnBoardMonitorDto> onBoardMonitorDtos);
         List<OnBoardMonitorDto> GetAllOnBoardMonitors();
         List<TagDto> GetAllTagsByMonitor(List<string> monitorSerialNumbers);
         List<FeatureValueDto> GetFeatureValueByFeature(FeatureValueType featureValueType, long typeId, int featureEnum);
-        bool AddOrUpdateFileTransferStatus(List<TransferStatusDto> transferStatusDtOs);
+        bool AddOrUpdateFileTransferStatus(List<TransferStatusDto> transferStatusDtos);
         List<TransferStatusDto> GetTransferStatus(Dictionary<string, string> criteria);
         /// <summary>
         /// Takes a password that is already hashed; the caller does the hashing.

@@ -22,7 +22,7 @@ namespace IXVEVO.Displays.DbLayer.Service
         /// <summary>
         /// The tags linked to any of the monitors, once each.
         /// </summary>
-        public List<Tag> GetTagMyMonitorSerialNumbers(List<string> monitorSerialNumbers)
+        public List<Tag> GetTagByMonitorSerialNumbers(List<string> monitorSerialNumbers)
         {
             return context.MonitorTags.Where(x => monitorSerialNumbers.Contains(x.Monitor.SerialNumber))
                 .Select(x => x.Tag).Distinct().OrderBy(x => x.TagId).ToList();
