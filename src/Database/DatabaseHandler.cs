@@ -430,7 +430,7 @@ namespace IXVEVO.Landarex.Server.Agent.Database
                             {
                                 // The command id is matched against the stored feature enum, so a
                                 // command only updates a feature whose FeatureEnum equals that id.
-                                var feature = featureService.GetByFeatureEnum((int)command.CommandId);
+                                var feature = featureService.GetByFeatureEnum(command.CommandId);
                                 if (feature != null)
                                 {
                                     // On legacy monitors, setting one of the Red, Green or Blue
